@@ -270,7 +270,7 @@ namespace AvatarRailPanic
 
             for (int i = 0; i < sequence[(int)st].model.Length; i++)
             {
-                sequence[(int)st].model[i] = new BaseModel(gameObj, contentManager, asset_name, bsr);
+                sequence[(int)st].model[i] = new BaseModel(gameObj, contentManager, asset_name, bsr, null, null);
                 sequence[(int)st].model[i].Active = false;
                 sequence[(int)st].model[i].Visible = false;
                 sequence[(int)st].model[i].alpha = 0f;

@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using VirtualInput;
 
 namespace AvatarRailPanic
 {
@@ -40,6 +41,7 @@ namespace AvatarRailPanic
             audio.soundBank = new SoundBank(audio.audioEngine, "Content/Audio/Sound Bank.xsb");
 
             Components.Add(new GamerServicesComponent(this));
+            Components.Add(new KeyboardGamePad(this));
 
             // Create the screen Manager component.
             screenManager = new ScreenManager(this, graphics, audio);

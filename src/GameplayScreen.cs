@@ -2057,7 +2057,7 @@ namespace AvatarRailPanic
 
             // During a screen transition the back buffer is faded according to TransitionAlpha.
             if (TransitionPosition > 0)
-                this.ScreenManager.FadeBackBufferToBlack(255 - TransitionAlpha);
+                this.ScreenManager.FadeBackBufferToBlack(1 - TransitionAlpha);
         }
 
         private void UpdateMessage(GameTime gameTime)

@@ -469,6 +469,15 @@ namespace AvatarRailPanic
 
 
         /// <summary>
+        /// True when the pad of that player was connected once and is not now.
+        /// </summary>
+        public bool IsControllerDisconnected(int playerIndex, InputState input)
+        {
+            return !input.CurrentGamePadStates[playerIndex].IsConnected &&
+                   input.GamePadWasConnected[playerIndex];
+        }
+
+        /// <summary>
         /// Checks for a "pause the game" input action.
         /// The controllingPlayer parameter specifies which player to read
         /// input for. If this is null, it will accept input from any player.
