@@ -5,31 +5,50 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using AvatarRailPanic;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// The real game, created and run frame by frame on a thread of its own, as the device wants
-    /// every call from the thread that made it. Tests hand it work with Run.
+    /// The real game in its own run loop on a thread of its own, as the device wants every call
+    /// from the thread that made it. Tests hand it work with Run, done between two frames.
     /// </summary>
     public class GameFixture : IDisposable
     {
-        readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+        readonly ConcurrentQueue<Action> work = new ConcurrentQueue<Action>();
         readonly Thread thread;
         internal GameStateManagementGame Game;
         public readonly string StorageFolder = Path.Combine(Path.GetTempPath(), "storage-" + Guid.NewGuid());
+
+        class Pump : GameComponent
+        {
+            readonly ConcurrentQueue<Action> work;
+
+            public Pump(Game game, ConcurrentQueue<Action> work) : base(game)
+            {
+                this.work = work;
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                Action action;
+                while (work.TryDequeue(out action))
+                    action();
+            }
+        }
 
         public GameFixture()
         {
             Environment.SetEnvironmentVariable("STORAGE_DEVICE_PATH", StorageFolder);
             thread = new Thread(() =>
             {
-                foreach (Action action in work.GetConsumingEnumerable())
-                    action();
+                Game = new GameStateManagementGame();
+                Game.Components.Add(new Pump(Game, work));
+                Game.Run();
+                Game.Dispose();
             });
             thread.Start();
-            Run(() => Game = new GameStateManagementGame());
         }
 
         internal ScreenManager Screens
@@ -42,20 +61,20 @@ namespace Tests
             Exception error = null;
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
-                work.Add(() =>
+                work.Enqueue(() =>
                 {
                     try { action(); }
                     catch (Exception e) { error = e; }
                     done.Set();
                 });
-                done.Wait();
+                Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "the game's loop stopped");
             }
             if (error != null)
                 throw new Exception("on the game's thread", error);
         }
 
         /// <summary>
-        /// Runs frames until the condition holds, or fails after the timeout.
+        /// Lets the game run until the condition holds, or fails after the timeout.
         /// </summary>
         internal void RunUntil(Func<bool> condition, double seconds = 20)
         {
@@ -64,11 +83,8 @@ namespace Tests
             while (!met)
             {
                 Assert.True(watch.Elapsed.TotalSeconds < seconds, "timed out");
-                Run(() =>
-                {
-                    Game.RunOneFrame();
-                    met = condition();
-                });
+                Thread.Sleep(20);
+                Run(() => met = condition());
             }
         }
 
@@ -79,8 +95,7 @@ namespace Tests
 
         public void Dispose()
         {
-            Run(() => Game.Dispose());
-            work.CompleteAdding();
+            Run(() => Game.Exit());
             thread.Join();
         }
     }
