@@ -88,6 +88,20 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// From wherever the game is to the main menu, the first time through the hi-score
+        /// loading, as the A button on the start screen does.
+        /// </summary>
+        internal void ToMainMenu()
+        {
+            RunUntil(() => Top<LogoMenuScreen>() == null && Top<LoadingScreen>() == null);
+            if (Screens.storageDevice == null)
+                Run(() => LoadingScreen.Load(Screens, false, PlayerIndex.One, null, new LoadHiScoresMenuScreen()));
+            else if (Top<MainMenuScreen>() == null)
+                Run(() => LoadingScreen.Load(Screens, false, null, new BackgroundScreen(), new MainMenuScreen()));
+            RunUntil(() => Top<MainMenuScreen>() != null && Top<LoadingScreen>() == null);
+        }
+
         internal T Top<T>() where T : GameScreen
         {
             return Screens.GetScreens().OfType<T>().LastOrDefault();

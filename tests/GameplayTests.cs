@@ -23,14 +23,8 @@ namespace Tests
 
         void Play()
         {
-            fixture.RunUntil(() => fixture.Top<StartMenuScreen>() != null || fixture.Top<MainMenuScreen>() != null);
+            fixture.ToMainMenu();
             fixture.Run(() => LoadingScreen.Load(fixture.Screens, true, PlayerIndex.One, new GameplayScreen()));
-        }
-
-        void BackToMenu()
-        {
-            fixture.Run(() => LoadingScreen.Load(fixture.Screens, false, null, new BackgroundScreen(), new MainMenuScreen()));
-            fixture.RunUntil(() => fixture.Top<MainMenuScreen>() != null);
         }
 
         [Fact]
@@ -40,7 +34,7 @@ namespace Tests
             fixture.RunUntil(() => fixture.Top<NoticeTrialMenuScreen>() != null, 60);
             Assert.Equal(9, ParticleSystems());
 
-            BackToMenu();
+            fixture.ToMainMenu();
             Assert.Equal(0, ParticleSystems());
         }
 
@@ -56,7 +50,7 @@ namespace Tests
                 Play();
                 fixture.RunUntil(() => fixture.Top<ControlsMenuScreen>() != null, 60);
                 Assert.Null(fixture.Top<NoticeTrialMenuScreen>());
-                BackToMenu();
+                fixture.ToMainMenu();
             }
             finally
             {

@@ -19,10 +19,8 @@ namespace Tests
         [Fact]
         public void LogoLeadsToStartScreenThenHiScoresToMainMenu()
         {
-            fixture.RunUntil(() => fixture.Top<StartMenuScreen>() != null);
-
-            fixture.Run(() => LoadingScreen.Load(fixture.Screens, false, PlayerIndex.One, null, new LoadHiScoresMenuScreen()));
-            fixture.RunUntil(() => fixture.Top<MainMenuScreen>() != null);
+            fixture.RunUntil(() => fixture.Top<StartMenuScreen>() != null || fixture.Screens.storageDevice != null);
+            fixture.ToMainMenu();
 
             fixture.Run(() =>
             {
