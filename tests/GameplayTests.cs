@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using AvatarRailPanic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -21,25 +23,58 @@ namespace Tests
             return fixture.Game.Components.OfType<ParticleSystem>().Count();
         }
 
-        void Play()
+        static FieldInfo Field(string name)
+        {
+            return typeof(GameplayScreen).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+        }
+
+        void Choose<T>() where T : MenuScreen
+        {
+            T popup = null;
+            fixture.RunUntil(() => (popup = fixture.Top<T>()) != null && popup.IsActive, 60);
+            fixture.Run(() => popup.menuEntries[0].OnSelectEntry(PlayerIndex.One));
+        }
+
+        /// <summary>
+        /// Plays from the main menu, and ends level 6 at once: the level that comes next, or 0
+        /// for game over.
+        /// </summary>
+        int LevelAfterSix(bool trial)
         {
             fixture.ToMainMenu();
             fixture.Run(() => LoadingScreen.Load(fixture.Screens, true, PlayerIndex.One, new GameplayScreen()));
+            if (trial)
+                Choose<NoticeTrialMenuScreen>();
+            Choose<ControlsMenuScreen>();
+            Assert.Equal(9, ParticleSystems());
+
+            GameplayScreen gameplay = fixture.Top<GameplayScreen>();
+            fixture.RunUntil(() => gameplay.IsActive);
+            fixture.Run(() =>
+            {
+                Field("level").SetValue(gameplay, 6);
+                Field("timerLevelDuration").SetValue(gameplay, TimeSpan.FromHours(1));
+            });
+            int level = 0;
+            fixture.RunUntil(() =>
+            {
+                level = (int)Field("level").GetValue(gameplay);
+                return level == 7 || Field("gameState").GetValue(gameplay).ToString() == "GameOver";
+            });
+            return level == 7 ? 7 : 0;
         }
 
         [Fact]
-        public void TrialRunLoadsWithNoticeAndLeavingRemovesParticles()
+        public void TrialEndsAfterLevelSixAndLeavingRemovesParticles()
         {
-            Play();
-            fixture.RunUntil(() => fixture.Top<NoticeTrialMenuScreen>() != null, 60);
-            Assert.Equal(9, ParticleSystems());
+            Assert.Equal(0, LevelAfterSix(true));
 
             fixture.ToMainMenu();
             Assert.Equal(0, ParticleSystems());
         }
 
         [Fact]
-        public void FullGameSkipsTheNoticeAndTheUnlockEntry()
+        public void FullGamePlaysPastLevelSixWithoutNoticeOrUnlockEntry()
         {
             Guide.SimulateTrialMode = false;
             try
@@ -47,8 +82,7 @@ namespace Tests
                 fixture.RunUntil(() => true);
                 fixture.Run(() => Assert.DoesNotContain(Strings.menuUnlockFullGame,
                                                         new MainMenuScreen().menuEntries.Select(e => e.Text)));
-                Play();
-                fixture.RunUntil(() => fixture.Top<ControlsMenuScreen>() != null, 60);
+                Assert.Equal(7, LevelAfterSix(false));
                 Assert.Null(fixture.Top<NoticeTrialMenuScreen>());
                 fixture.ToMainMenu();
             }
