@@ -35,11 +35,7 @@ namespace Tests
             fixture.Run(() => popup.menuEntries[0].OnSelectEntry(PlayerIndex.One));
         }
 
-        /// <summary>
-        /// Plays from the main menu, and ends level 6 at once: the level that comes next, or 0
-        /// for game over.
-        /// </summary>
-        int LevelAfterSix(bool trial)
+        GameplayScreen StartRun(bool trial)
         {
             fixture.ToMainMenu();
             fixture.Run(() => LoadingScreen.Load(fixture.Screens, true, PlayerIndex.One, new GameplayScreen()));
@@ -50,11 +46,29 @@ namespace Tests
 
             GameplayScreen gameplay = fixture.Top<GameplayScreen>();
             fixture.RunUntil(() => gameplay.IsActive);
+            return gameplay;
+        }
+
+        /// <summary>
+        /// Ends the current level at once, as if its time were up, after setting its number.
+        /// </summary>
+        void EndLevel(GameplayScreen gameplay, int level)
+        {
             fixture.Run(() =>
             {
-                Field("level").SetValue(gameplay, 6);
+                Field("level").SetValue(gameplay, level);
                 Field("timerLevelDuration").SetValue(gameplay, TimeSpan.FromHours(1));
             });
+        }
+
+        /// <summary>
+        /// Plays from the main menu, and ends level 6 at once: the level that comes next, or 0
+        /// for game over.
+        /// </summary>
+        int LevelAfterSix(bool trial)
+        {
+            GameplayScreen gameplay = StartRun(trial);
+            EndLevel(gameplay, 6);
             int level = 0;
             fixture.RunUntil(() =>
             {
@@ -62,6 +76,26 @@ namespace Tests
                 return level == 7 || Field("gameState").GetValue(gameplay).ToString() == "GameOver";
             });
             return level == 7 ? 7 : 0;
+        }
+
+        [Fact]
+        public void RunningIntoAGapBetweenWagonsDropsThePlayer()
+        {
+            GameplayScreen gameplay = StartRun(true);
+            // Level 5 is the first with gaps between the wagons.
+            EndLevel(gameplay, 4);
+            fixture.RunUntil(() => (int)Field("level").GetValue(gameplay) == 5);
+            // No objects come on, so that nothing else can end the run before a gap does.
+            fixture.Run(() =>
+            {
+                GameObjects objects = (GameObjects)Field("gameObjects").GetValue(gameplay);
+                for (SequenceType type = 0; type < SequenceType.max; type++)
+                    objects.SetActive(type, false);
+            });
+            GameplayScreen.Player player = (GameplayScreen.Player)Field("player").GetValue(gameplay);
+            fixture.RunUntil(() => player.stateFallDown != 0, 90);
+            Assert.Equal(75, player.energy);
+            fixture.ToMainMenu();
         }
 
         [Fact]
