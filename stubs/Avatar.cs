@@ -8,14 +8,17 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
+    /// <summary>
+    /// The game picks the idle presets by number, from 4.
+    /// </summary>
     public enum AvatarAnimationPreset
     {
-        Stand0, Stand1, Stand2, Stand3, Stand4, Stand5, Stand6, Stand7, Clap, Wave, Celebrate
+        Stand4 = 4, Stand5, Stand6, Stand7, Celebrate
     }
 
-    public enum AvatarMouth { Neutral, Smile, Frown, Laughing, Angry }
+    public enum AvatarMouth { Neutral, Laughing, Angry }
 
-    public enum AvatarEye { Neutral, Laughing, Angry }
+    public enum AvatarEye { Neutral, Laughing }
 
     public struct AvatarExpression
     {
