@@ -44,6 +44,13 @@ namespace AvatarRailPanic
             content.Unload();
         }
 
+        /// <summary>
+        /// The popup has no entries and takes no input: it saves, then shows the table.
+        /// </summary>
+        public override void HandleInput(InputState input, GameTime gameTime)
+        {
+        }
+
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
