@@ -1,6 +1,7 @@
 // Stand-in for the console's storage device (Microsoft.Xna.Framework.Storage), which MonoGame
 // lacks: the one device is a folder, by default under the user's local application data, or
-// the folder named by the STORAGE_DEVICE_PATH environment variable.
+// the folder named by the STORAGE_DEVICE_PATH environment variable. When the folder can't be
+// made, the selector hands back no device, as a cancelled selector does on the console.
 using System;
 using System.IO;
 using Microsoft.Xna.Framework.GamerServices;
@@ -18,7 +19,7 @@ namespace Microsoft.Xna.Framework.Storage
 
         public bool IsConnected
         {
-            get { return true; }
+            get { return Directory.Exists(path); }
         }
 
         public static IAsyncResult BeginShowSelector(PlayerIndex player, AsyncCallback callback, object state)
@@ -30,8 +31,21 @@ namespace Microsoft.Xna.Framework.Storage
         {
             string path = Environment.GetEnvironmentVariable("STORAGE_DEVICE_PATH");
             if (string.IsNullOrEmpty(path))
-                path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "StorageDevice");
-            return new CompletedResult(new StorageDevice(path), callback, state);
+                path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData,
+                                                              Environment.SpecialFolderOption.Create), "StorageDevice");
+            StorageDevice device = null;
+            try
+            {
+                Directory.CreateDirectory(path);
+                device = new StorageDevice(path);
+            }
+            catch (IOException)
+            {
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
+            return new CompletedResult(device, callback, state);
         }
 
         public static StorageDevice EndShowSelector(IAsyncResult result)
