@@ -202,23 +202,23 @@ namespace AvatarRailPanic
 
             particlePanino = new ParticleSystem(gameObj, contentManager, "ParticleEffects/Particle_Point_02");
             particlePanino.DrawOrder = -100;
-            gameObj.Components.Add(particlePanino);
+            Utils.AddComponent(gameObj, particlePanino);
 
             particleSmoke = new ParticleSystem(gameObj, contentManager, "ParticleEffects/Particle_Smoke_Med");
             particleSmoke.DrawOrder = 100;
-            gameObj.Components.Add(particleSmoke);
+            Utils.AddComponent(gameObj, particleSmoke);
 
             particleCoin = new ParticleSystem(gameObj, contentManager, "ParticleEffects/Particle_Coin");
             particleCoin.DrawOrder = -100;
-            gameObj.Components.Add(particleCoin);
+            Utils.AddComponent(gameObj, particleCoin);
 
             particleExplosion = new ParticleSystem(gameObj, contentManager, "ParticleEffects/Particle_Explosion");
             particleExplosion.DrawOrder = -100;
-            gameObj.Components.Add(particleExplosion);
+            Utils.AddComponent(gameObj, particleExplosion);
 
             particleWood = new ParticleSystem(gameObj, contentManager, "ParticleEffects/Particle_Wood");
             particleWood.DrawOrder = 400;
-            gameObj.Components.Add(particleWood);
+            Utils.AddComponent(gameObj, particleWood);
 
             blinkObjectCollision = new Blinker();
 

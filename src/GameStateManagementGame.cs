@@ -57,6 +57,12 @@ namespace AvatarRailPanic
             }
         }
 
+        protected override void Update(GameTime gameTime)
+        {
+            Utils.RunGameThreadWork();
+            base.Update(gameTime);
+        }
+
         protected override void Draw(GameTime gameTime)
         {
             graphics.GraphicsDevice.Clear(Color.Black);

@@ -596,10 +596,10 @@ namespace AvatarRailPanic
             particleInvulnerability01 = new ParticleSystem(mainGame, Content, "ParticleEffects/Particle_Fire_01");
             particleInvulnerability01.DrawOrder = -100;
 
-            mainGame.Components.Add(particleSmokeMed);
-            mainGame.Components.Add(particlePoint01);
-            mainGame.Components.Add(particlePoint02);
-            mainGame.Components.Add(particleInvulnerability01);
+            Utils.AddComponent(mainGame, particleSmokeMed);
+            Utils.AddComponent(mainGame, particlePoint01);
+            Utils.AddComponent(mainGame, particlePoint02);
+            Utils.AddComponent(mainGame, particleInvulnerability01);
 
 
             #endregion

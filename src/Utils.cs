@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -6,6 +8,30 @@ using Microsoft.Xna.Framework.Input;
 internal static class Utils
 {
     static Random random = new Random();
+    static readonly ConcurrentQueue<Action> gameThreadWork = new ConcurrentQueue<Action>();
+
+    /// <summary>
+    /// Adds a component from the loading thread: the game's thread adds it in its next update,
+    /// as the game's component lists may only change there, and this waits until it has.
+    /// </summary>
+    public static void AddComponent(Game game, IGameComponent component)
+    {
+        using (ManualResetEventSlim added = new ManualResetEventSlim())
+        {
+            gameThreadWork.Enqueue(() => { game.Components.Add(component); added.Set(); });
+            added.Wait();
+        }
+    }
+
+    /// <summary>
+    /// Runs on the game's thread what AddComponent has handed to it.
+    /// </summary>
+    public static void RunGameThreadWork()
+    {
+        Action work;
+        while (gameThreadWork.TryDequeue(out work))
+            work();
+    }
     /// <summary>
     /// One vibration state for the whole game, so a new pattern replaces one still in progress.
     /// </summary>
