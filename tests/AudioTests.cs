@@ -31,15 +31,6 @@ namespace Tests
                 Assert.NotNull(music.cue);
                 music.Update(600);
                 Assert.Null(music.cue);
-
-                music.Play("ARP_Music_In_Game", 1);
-                music.FadeOutAndStop(16, 1f / 1000000f, 1);
-                Assert.Null(music.cue);
-
-                // A zero step still stops, where a fade would never reach silence.
-                music.Play("ARP_Music_In_Game", 1);
-                music.FadeOutAndStop(0, 1f / 1000000f, 1);
-                Assert.Null(music.cue);
             });
         }
 

@@ -1,7 +1,9 @@
+using System;
 using System.IO;
-using System.Linq;
 using AvatarRailPanic;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Xunit;
 
@@ -18,41 +20,52 @@ namespace Tests
         }
 
         [Fact]
-        public void NewBestIsSavedThenShownAndLoadsAgain()
+        public void NewBestIsSavedWhateverIsPressedThenShownAndLoadsAgain()
         {
-            fixture.ToMainMenu();
-            HiScoreData[] table = null;
-            fixture.Run(() =>
-            {
-                table = fixture.Screens.hiScores;
-                table[HiScoresSaveLoad.MaxHiScore - 1].gamerTag = "runner";
-                table[HiScoresSaveLoad.MaxHiScore - 1].score = 123456;
-                fixture.Screens.AddScreen(new SaveHiScoresMenuScreen(table, HiScoresSaveLoad.MaxHiScore - 1), PlayerIndex.One);
-            });
-            fixture.RunUntil(() => fixture.Top<HiScoresMenuScreen>() != null);
+            GameplayScreen gameplay = fixture.StartRun(true);
+            int score = fixture.Screens.hiScores[HiScoresSaveLoad.MaxHiScore - 1].score + 1000;
+            string gamertag = Gamer.SignedInGamers[PlayerIndex.One].Gamertag;
+            fixture.EndRun(gameplay, score);
+
+            SaveHiScoresMenuScreen saving = null;
+            fixture.RunUntil(() => (saving = fixture.Top<SaveHiScoresMenuScreen>()) != null);
+            fixture.Press(saving, Buttons.A);
+            fixture.Press(saving, Buttons.B);
+            fixture.RunUntil(() => fixture.Top<HiScoresMenuScreen>() != null && fixture.Top<LoadingScreen>() == null);
+            fixture.Run(() => Assert.Contains(fixture.Screens.hiScores, row => row.gamerTag == gamertag && row.score == score));
 
             StorageDevice device = fixture.Screens.storageDevice;
             HiScoresSaveLoad.Init();
-            Assert.False(HiScoresSaveLoad.Loaded());
-            Assert.DoesNotContain(HiScoresSaveLoad.GetDataLoaded(), row => row.gamerTag == "runner");
-
             HiScoresSaveLoad.Load(device);
-            Assert.True(HiScoresSaveLoad.Loaded());
-            Assert.Contains(HiScoresSaveLoad.GetDataLoaded(), row => row.gamerTag == "runner" && row.score == 123456);
-            Assert.True(File.Exists(Path.Combine(fixture.StorageFolder, "HiScores", "hiscores.xml")));
+            Assert.Contains(HiScoresSaveLoad.GetDataLoaded(), row => row.gamerTag == gamertag && row.score == score);
+            Assert.Contains(score.ToString(), File.ReadAllText(Path.Combine(fixture.StorageFolder, "HiScores", "hiscores.xml")));
         }
 
         [Fact]
-        public void DefaultTableIsFullSortedAndBeatable()
+        public void WithNoStorageDeviceTheNoticeShowsAndRunsEndWithoutSaving()
         {
-            HiScoresSaveLoad.Init();
-            HiScoreData[] table = HiScoresSaveLoad.GetDataLoaded();
+            string file = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("STORAGE_DEVICE_PATH", file);
+            try
+            {
+                StartMenuScreen start = fixture.ToStartScreen();
+                fixture.Run(() => fixture.Screens.storageDevice = null);
+                fixture.Press(start, Buttons.A);
+                fixture.Accept<NoDeviceSelectedMenuScreen>();
+                fixture.RunUntil(() => fixture.Top<MainMenuScreen>() != null && fixture.Top<LoadingScreen>() == null);
 
-            Assert.Equal(HiScoresSaveLoad.MaxHiScore, table.Length);
-            Assert.All(table, row => Assert.NotNull(row.gamerTag));
-            Assert.Equal(table.Select(r => r.score).OrderByDescending(s => s), table.Select(r => r.score));
-            Assert.True(table[HiScoresSaveLoad.MaxHiScore - 1].score <= 400);
-            Assert.False(HiScoresSaveLoad.CheckStorageDevice(null));
+                GameplayScreen gameplay = fixture.StartRun(true);
+                fixture.EndRun(gameplay, fixture.Screens.hiScores[HiScoresSaveLoad.MaxHiScore - 1].score + 1000);
+                fixture.RunUntil(() => fixture.Top<GameOverMenuScreen>() != null);
+                Assert.Null(fixture.Top<SaveHiScoresMenuScreen>());
+                Assert.Equal(0, new FileInfo(file).Length);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STORAGE_DEVICE_PATH", fixture.StorageFolder);
+                File.Delete(file);
+            }
+            fixture.ToMainMenu();
         }
     }
 }

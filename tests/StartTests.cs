@@ -1,7 +1,6 @@
 using System.Linq;
 using AvatarRailPanic;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace Tests
@@ -17,10 +16,12 @@ namespace Tests
         }
 
         [Fact]
-        public void LogoLeadsToStartScreenThenHiScoresToMainMenu()
+        public void AOnTheStartScreenLoadsHiScoresAndShowsTheMainMenu()
         {
-            fixture.RunUntil(() => fixture.Top<StartMenuScreen>() != null || fixture.Screens.storageDevice != null);
-            fixture.ToMainMenu();
+            StartMenuScreen start = fixture.ToStartScreen();
+            fixture.Run(() => fixture.Screens.storageDevice = null);
+            fixture.Press(start, Buttons.A);
+            fixture.RunUntil(() => fixture.Top<MainMenuScreen>() != null && fixture.Top<LoadingScreen>() == null);
 
             fixture.Run(() =>
             {
