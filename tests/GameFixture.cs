@@ -230,6 +230,8 @@ namespace Tests
         {
             Run(() => Game.Exit());
             thread.Join();
+            if (Directory.Exists(StorageFolder))
+                Directory.Delete(StorageFolder, true);
         }
     }
 
