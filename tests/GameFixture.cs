@@ -182,13 +182,21 @@ namespace Tests
         }
 
         /// <summary>
+        /// Waits for the screen to come on and take the input.
+        /// </summary>
+        internal T Opened<T>(double seconds = 20) where T : GameScreen
+        {
+            T screen = null;
+            RunUntil(() => (screen = Top<T>()) != null && screen.IsActive, seconds);
+            return screen;
+        }
+
+        /// <summary>
         /// Waits for the popup to come on, then selects its first entry.
         /// </summary>
         internal void Accept<T>() where T : MenuScreen
         {
-            T popup = null;
-            RunUntil(() => (popup = Top<T>()) != null && popup.IsActive, 60);
-            Press(popup, Buttons.A);
+            Press(Opened<T>(60), Buttons.A);
         }
 
         /// <summary>

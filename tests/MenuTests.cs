@@ -25,19 +25,12 @@ namespace Tests
             return menu;
         }
 
-        T Opened<T>() where T : GameScreen
-        {
-            T screen = null;
-            fixture.RunUntil(() => (screen = fixture.Top<T>()) != null && screen.IsActive);
-            return screen;
-        }
-
         [Fact]
         public void ExitBoxGoesBackWithBAndEndsTheGameWithA()
         {
             MainMenuScreen menu = MainMenu();
             fixture.Choose(menu, Strings.menuExit);
-            fixture.Press(Opened<ExitScreen>(), Buttons.B);
+            fixture.Press(fixture.Opened<ExitScreen>(), Buttons.B);
             fixture.RunUntil(() => fixture.Top<ExitScreen>() == null && menu.IsActive);
 
             bool exiting = false;
@@ -46,7 +39,7 @@ namespace Tests
             try
             {
                 fixture.Press(menu, Buttons.B);
-                fixture.Press(Opened<ExitScreen>(), Buttons.A);
+                fixture.Press(fixture.Opened<ExitScreen>(), Buttons.A);
                 fixture.RunUntil(() => exiting);
             }
             finally
@@ -60,7 +53,7 @@ namespace Tests
         public void OptionsStepTheVolumesWithinRangeAndCancelRestoresThem()
         {
             fixture.Choose(MainMenu(), Strings.menuOptions);
-            OptionsMenuScreen options = Opened<OptionsMenuScreen>();
+            OptionsMenuScreen options = fixture.Opened<OptionsMenuScreen>();
             ScreenManager screens = fixture.Screens;
             float music = screens.userOptionsVolMusic, soundFx = screens.userOptionsVolSoundFx;
             Assert.Equal(1, music);
@@ -86,7 +79,7 @@ namespace Tests
         {
             MainMenuScreen menu = MainMenu();
             fixture.Choose(menu, Strings.menuCredits);
-            fixture.Press(Opened<CreditsMenuScreen>(), Buttons.A);
+            fixture.Press(fixture.Opened<CreditsMenuScreen>(), Buttons.A);
             fixture.RunUntil(() => fixture.Top<CreditsMenuScreen>() == null && menu.IsActive);
         }
 
@@ -100,7 +93,7 @@ namespace Tests
 
             GameplayScreen gameplay = fixture.StartRun(true);
             fixture.EndRun(gameplay, 0);
-            fixture.Press(Opened<GameOverMenuScreen>(), Buttons.X);
+            fixture.Press(fixture.Opened<GameOverMenuScreen>(), Buttons.X);
             Assert.NotNull(fixture.Top<UnlockFullGameMenuScreen>());
             fixture.RunUntil(() => fixture.Top<MainMenuScreen>() != null && fixture.Top<LoadingScreen>() == null);
             Assert.True(Guide.IsTrialMode);
@@ -111,7 +104,7 @@ namespace Tests
         {
             GameplayScreen gameplay = fixture.StartRun(true);
             fixture.Press(gameplay, Buttons.Start);
-            PauseMenuScreen pause = Opened<PauseMenuScreen>();
+            PauseMenuScreen pause = fixture.Opened<PauseMenuScreen>();
             fixture.Press(pause, Buttons.A);
             fixture.RunUntil(() => fixture.Top<PauseMenuScreen>() == null && gameplay.IsActive);
             Assert.Equal("Play", GameFixture.State(gameplay));
@@ -122,7 +115,7 @@ namespace Tests
                 input.GamePadWasConnected[0] = true;
                 gameplay.HandleInput(input, new GameTime());
             });
-            fixture.Choose(Opened<PauseMenuScreen>(), Strings.QuitGame);
+            fixture.Choose(fixture.Opened<PauseMenuScreen>(), Strings.QuitGame);
             fixture.RunUntil(() => fixture.Top<MainMenuScreen>() != null && fixture.Top<LoadingScreen>() == null);
             Assert.Null(fixture.Top<GameplayScreen>());
         }
@@ -132,14 +125,14 @@ namespace Tests
         {
             GameplayScreen gameplay = fixture.StartRun(true);
             fixture.EndRun(gameplay, 0);
-            fixture.Press(Opened<GameOverMenuScreen>(), Buttons.A);
+            fixture.Press(fixture.Opened<GameOverMenuScreen>(), Buttons.A);
             fixture.Accept<NoticeTrialMenuScreen>();
             fixture.Accept<ControlsMenuScreen>();
             Assert.Equal("GetReady", GameFixture.State(gameplay));
             Assert.Equal(100, ((GameplayScreen.Player)GameFixture.Get(gameplay, "player")).energy);
 
             fixture.EndRun(gameplay, 0);
-            fixture.Press(Opened<GameOverMenuScreen>(), Buttons.B);
+            fixture.Press(fixture.Opened<GameOverMenuScreen>(), Buttons.B);
             fixture.RunUntil(() => fixture.Top<MainMenuScreen>() != null && fixture.Top<LoadingScreen>() == null);
 
             Guide.SimulateTrialMode = false;
@@ -147,8 +140,8 @@ namespace Tests
             {
                 gameplay = fixture.StartRun(false);
                 fixture.EndRun(gameplay, 0);
-                fixture.Press(Opened<GameOverMenuScreen>(), Buttons.X);
-                Opened<HiScoresMenuScreen>();
+                fixture.Press(fixture.Opened<GameOverMenuScreen>(), Buttons.X);
+                fixture.Opened<HiScoresMenuScreen>();
             }
             finally
             {
