@@ -171,7 +171,7 @@ namespace AvatarRailPanic
         {
             float elapsed_time = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
 
-            bool disabledUnit = false;
+            int disabledUnit = 0;
 
 
             for (int loop = 0; loop < unit.Length; loop++)
@@ -198,9 +198,9 @@ namespace AvatarRailPanic
                         {
                             unit[loop].model.Active = false;
                             unit[loop].model.Visible = false;
-                            // At most one replacement is activated per Update, even if several
+                            // One replacement is activated per retired unit, even if several
                             // units retire in the same frame.
-                            disabledUnit = true;
+                            disabledUnit++;
                         }
                     }
                     else
@@ -224,10 +224,10 @@ namespace AvatarRailPanic
             // While this countdown is positive, ActiveUnit only accepts scenery_unit_01 units.
             timerParticularUnit -= gameTime.ElapsedGameTime;
 
-            if (disabledUnit)
+            while (disabledUnit > 0)
             {
                 ActiveUnit();
-                disabledUnit = false;
+                disabledUnit--;
             }
 
         }

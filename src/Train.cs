@@ -252,7 +252,7 @@ namespace AvatarRailPanic
             // Speed is in units per millisecond, so movement does not depend on frame rate; at
             // 0.01 a wagon moves 10 units per second.
             float elapsed = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
-            bool updateActiveUnit = false;
+            int updateActiveUnit = 0;
 
             int i;
             for (i = 0; i < unit.Length; i++)
@@ -281,9 +281,9 @@ namespace AvatarRailPanic
                                 unit[i].modelEmptySpace.Active = false;
                             if (unit[i].modelESPrev != null)
                                 unit[i].modelESPrev.Active = false;
-                            // New wagons are spawned only after the whole pass, so each freed
-                            // wagon is refilled in the same frame.
-                            updateActiveUnit = true;
+                            // New wagons are spawned only after the whole pass, one for each
+                            // freed wagon, so each is refilled in the same frame.
+                            updateActiveUnit++;
                         }
                     }
                     else
@@ -301,10 +301,10 @@ namespace AvatarRailPanic
                     }
                 }
             }
-            if (updateActiveUnit)
+            while (updateActiveUnit > 0)
             {
                 ActiveUnit();
-                updateActiveUnit = false;
+                updateActiveUnit--;
             }
 
             if (timerWaggonEmptySpace > TimeSpan.Zero)

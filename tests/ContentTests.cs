@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using AvatarRailPanic;
 using Microsoft.Xna.Framework;
@@ -36,7 +37,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TrainLaysWagonsEndToEndBehindThePlayer()
+        public void TrainLaysWagonsEndToEndBehindThePlayerAndRefillsEveryWagonThatFadesOut()
         {
             fixture.RunUntil(() => true);
             fixture.Run(() =>
@@ -50,6 +51,15 @@ namespace Tests
                 Assert.Equal(-4250, z[0], 1);
                 for (int i = 1; i < z.Length; i++)
                     Assert.Equal(500, z[i - 1] - z[i], 1);
+
+                // Two wagons past the end of the track fade out in the same frame.
+                foreach (Train.Unit unit in train.unit.Where(u => u.model.Active).Take(2))
+                {
+                    unit.model.Position = new Vector3(0, 0, 200);
+                    unit.model.alpha = 0.01f;
+                }
+                train.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)));
+                Assert.Equal(14, train.unit.Count(u => u.model.Active));
                 content.Unload();
             });
         }
