@@ -249,10 +249,10 @@ namespace AvatarRailPanic
             // Sleep the unit to active.
             while (true)
             {
-                // Next's upper bound is exclusive, so only indexes 0 to 18 are drawn. The loop
+                // Next's upper bound is exclusive, so every index 0 to 19 can be drawn. The loop
                 // returns only when an inactive unit is found, and while the countdown runs it
                 // must also be a scenery_unit_01 one.
-                rnd_value = rnd.Next(0, unit.Length - 1);
+                rnd_value = rnd.Next(0, unit.Length);
                 if (!unit[rnd_value].model.active)
                 {
                     // Picking a scenery_unit_01 under the countdown leaves it running. Any other
@@ -347,7 +347,7 @@ namespace AvatarRailPanic
                 while (true)
                 {
 
-                    rnd_value = rnd.Next(0, unit.Length - 1);
+                    rnd_value = rnd.Next(0, unit.Length);
 
                     // Verify if unit is not active and determinates a different
                     // model, for avoid rewrite mixed.

@@ -323,9 +323,9 @@ namespace AvatarRailPanic
             bool imposible_new_train_addition;
             do
             {
-                // The upper bound of Random.Next is exclusive, so the last entry in the pool is
-                // never picked.
-                i = rnd.Next(0, unit.Length - 1);
+                // The upper bound of Random.Next is exclusive, so every entry in the pool can be
+                // picked.
+                i = rnd.Next(0, unit.Length);
                 if (!unit[i].model.active)
                 {
                     // With empty-space wagons turned off, only plain wagons are accepted.
@@ -427,7 +427,7 @@ namespace AvatarRailPanic
             {
                 do
                 {
-                    index = rnd.Next(0, unit.Length - 1);
+                    index = rnd.Next(0, unit.Length);
 
                 } while (unit[index].model.Active || unit[index].modelEmptySpace != null);
 
