@@ -199,8 +199,9 @@ namespace AvatarRailPanic
 		public float FieldOfView
 		{
 			get{ return fieldOfView; }
-			// Kept within 0..π radians.
-			set{ fieldOfView = MathHelper.Clamp(value, 0.0f, MathHelper.Pi); }
+			// Kept within 0..π radians, and in currentParams, which the non-follow types reload
+			// every frame.
+			set{ fieldOfView = currentParams.ViewAngle = MathHelper.Clamp(value, 0.0f, MathHelper.Pi); }
 		}
 
 		#endregion
@@ -275,9 +276,9 @@ namespace AvatarRailPanic
 					// for a more maneageable way of controlling the offset, we control
 					// the values using the position_offset and target_offset and then
 					// finally add it onto the targetObject's position.
-					position.X = targetObject.Position.X + target_offset.X;
+					position.X = targetObject.Position.X + position_offset.X;
 
-					target = targetObject.Position;
+					target = targetObject.Position + target_offset;
 					dist = Vector3.Distance(position, target);
 
 					position = new Vector3(
@@ -329,9 +330,9 @@ namespace AvatarRailPanic
 			}
 
 			// camera - if motion blending is on then lerp between the position and
-			// blend positions
+			// blend positions, going no further than the position
 			if (motion_blend)
-				positionBlend = Vector3.Lerp(positionBlend, position, timeDiff / (motion_blend_amount));
+				positionBlend = Vector3.Lerp(positionBlend, position, MathHelper.Min(timeDiff / (motion_blend_amount), 1.0f));
 			else
 				positionBlend = position;
 

@@ -3,6 +3,7 @@ using System.Linq;
 using AvatarRailPanic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -169,6 +170,19 @@ namespace Tests
             fixture.RunUntil(() => player.stateFallDown != 0, 90);
             Assert.Equal(75, player.energy);
             fixture.ToMainMenu();
+        }
+
+        [Fact]
+        public void CameraBlendsTowardItsPlaceWithoutPassingItOnALongFrame()
+        {
+            // Blended over 100 ms, as the run sets it; the frame takes 250 ms.
+            Camera camera = new Camera(new Viewport(0, 0, 1280, 720));
+            camera.Add("Cam_01", new Vector3(0, 100, 1000), Vector3.Zero, MathHelper.PiOver4, 1, 100000);
+            camera.Set("Cam_01");
+            camera.Type = CameraType.Static;
+            camera.MotionBlendAmount = 100;
+            camera.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(250)));
+            Assert.Equal(new Vector3(0, 100, 1000), camera.Position);
         }
 
         [Fact]
