@@ -396,7 +396,7 @@ namespace AvatarRailPanic
                 foreach (ModelMeshPart part in mesh.MeshParts)
                 {
                     // The byte array covers exactly NumVertices vertices of this part's stride,
-                    // read from the start of the vertex buffer.
+                    // read from the part's first vertex in the vertex buffer.
                     int vertexStride = part.VertexBuffer.VertexDeclaration.VertexStride;
                     int numberOfVertices = part.NumVertices;
                     byte[] vertexData = new byte[vertexStride * numberOfVertices];
@@ -405,7 +405,7 @@ namespace AvatarRailPanic
                     // keeps the extreme float start values.
                     if (vertexData.Length > 0)
                     {
-                        part.VertexBuffer.GetData(vertexData);
+                        part.VertexBuffer.GetData(part.VertexOffset * vertexStride, vertexData, 0, vertexData.Length, 1);
 
                         for (int k = 0; k < vertexData.Length; k += vertexStride)
                         {  // Positive & Negative                              
@@ -461,8 +461,8 @@ namespace AvatarRailPanic
                 w = (transforms[_model.Meshes[i].ParentBone.Index] * _rotation_matrix) *
                              Matrix.CreateScale(_scale) * Matrix.CreateTranslation(_position);
 
-                //Check whether we need to move the mesh or not
-                if (_mesh[i].Velocity.Length() > 0.0f)
+                //Check whether the mesh has moved or not
+                if (_mesh[i].Position.Length() > 0.0f)
                 {
                     //Move the mesh
                     w *= Matrix.CreateTranslation(_mesh[i].Position);
@@ -549,8 +549,8 @@ namespace AvatarRailPanic
             Matrix w = (transforms[mesh.ParentBone.Index] * _rotation_matrix) *
                               Matrix.CreateScale(_scale) * Matrix.CreateTranslation(_position);
 
-            //Check whether we need to move the mesh or not
-            if (_mesh[mesh_index].Velocity.Length() > 0.0f)
+            //Check whether the mesh has moved or not
+            if (_mesh[mesh_index].Position.Length() > 0.0f)
             {
                 //Move the mesh
                 w *= Matrix.CreateTranslation(_mesh[mesh_index].Position);

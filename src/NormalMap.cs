@@ -32,10 +32,10 @@ class NormalMap
 														* Matrix.CreateScale(model.Scale)
 														* Matrix.CreateTranslation(model.Position);
 
-					Vector3 velocity = model.GetMeshVelocity(i);
-					if (velocity.Length() > 0)
+					Vector3 offset = model.GetMeshPosition(i);
+					if (offset.Length() > 0)
 					{
-						// A moving mesh gets its own offset, applied after the model translation
+						// A moved mesh gets its own offset, applied after the model translation
 						// and so in world space.
 						world = world * Matrix.CreateTranslation(model.GetMeshPosition(i));
 					}
@@ -80,8 +80,8 @@ class NormalMap
 														* Matrix.CreateScale(model.Scale)
 														* Matrix.CreateTranslation(model.Position);
 
-					Vector3 velocity = model.GetMeshVelocity(i);
-					if (velocity.Length() > 0)
+					Vector3 offset = model.GetMeshPosition(i);
+					if (offset.Length() > 0)
 					{
 						world = world * Matrix.CreateTranslation(model.GetMeshPosition(i));
 					}
@@ -124,8 +124,8 @@ class NormalMap
 												* Matrix.CreateScale(model.Scale)
 												* Matrix.CreateTranslation(model.Position);
 
-			Vector3 velocity = model.GetMeshVelocity(mesh_index);
-			if (velocity.Length() > 0)
+			Vector3 offset = model.GetMeshPosition(mesh_index);
+			if (offset.Length() > 0)
 			{
 				world = world * Matrix.CreateTranslation(model.GetMeshPosition(mesh_index));
 			}
