@@ -174,6 +174,7 @@ namespace AvatarRailPanic
                                 {
                                     HiScoresSaveLoad.Init();
                                     ScreenManager.storageDevice = null;
+                                    GuideShownSelectStorage = false;
                                 }
                             }
                         }
