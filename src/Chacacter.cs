@@ -539,9 +539,8 @@ namespace AvatarRailPanic
 		{
 			get { return multiplier; }
 			set { 
-				// The limit is checked on the old value, so one assignment can still push the
-				// multiplier past 100 before the next set clamps it.
-				if(multiplier < maxMultiply)
+				// The new value is kept up to the limit of 100.
+				if(value < maxMultiply)
 				{
 					multiplier = value;
 				}

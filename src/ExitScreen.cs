@@ -160,10 +160,10 @@ namespace AvatarRailPanic
 
             // Menu entries.
             string line = Strings.menuExit;
-            // The title is centred using its unscaled width. All text positions are absolute
-            // pixels that are not multiplied by scale; only glyph size and the shadow offset
+            // The title is centred using its scaled width. Its Y and the entries' positions are
+            // absolute pixels that are not multiplied by scale; glyph size and the shadow offset
             // scale.
-            position.X = (viewportSize.X - font.MeasureString(line).X) / 2;
+            position.X = (viewportSize.X - font.MeasureString(line).X * scale) / 2;
             position.Y = 268;
 
             // Draw text shadows.

@@ -3220,7 +3220,7 @@ namespace AvatarRailPanic
                         null,
                         color,
                         (loop * 3) % 360,
-                        new Vector2(texLoadingBarrel[loadingBarrelIndex].Width / 2, texLoadingBarrel[loop].Height / 2),
+                        new Vector2(texLoadingBarrel[loadingBarrelIndex].Width / 2, texLoadingBarrel[loadingBarrelIndex].Height / 2),
                         scale /1.6f,
                         SpriteEffects.None,
                         0f);

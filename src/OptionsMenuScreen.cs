@@ -194,10 +194,11 @@ namespace AvatarRailPanic
 
 		protected override void OnCancel(PlayerIndex playerIndex)
 		{
-			// Restores only the stored values; the audio categories keep the last level set until
-			// something reapplies these values.
+			// Restores the stored values, and the audio categories to them.
 			ScreenManager.userOptionsVolMusic = backupOptionsParams.volMusic;
 			ScreenManager.userOptionsVolSoundFx = backupOptionsParams.volSoundFx;
+			ScreenManager.AudioObjects.audioEngine.GetCategory("Music").SetVolume(ScreenManager.userOptionsVolMusic);
+			ScreenManager.AudioObjects.audioEngine.GetCategory("Default").SetVolume(ScreenManager.userOptionsVolSoundFx);
 			ExitScreen();
 		}
 

@@ -84,11 +84,11 @@ namespace AvatarRailPanic
             AudioCategory audiocat = ScreenManager.AudioObjects.audioEngine.GetCategory("Default");
             float initial_volume = ScreenManager.userOptionsVolSoundFx;
             float aux_volume = initial_volume;
-            while (aux_volume > 0.0f)
+            // A zero step would never reach silence.
+            while (time > 0.0f && aux_volume > 0.0f)
             {
                 audiocat.SetVolume(aux_volume);
-                // The step is based on the last frame time from Draw; if that was zero the loop
-                // never ends.
+                // The step is based on the last frame time from Draw.
                 aux_volume -= time * 0.00001f;
             }
             audiocat.SetVolume(0.0f);
