@@ -37,7 +37,7 @@ class NormalMap
 					{
 						// A moved mesh gets its own offset, applied after the model translation
 						// and so in world space.
-						world = world * Matrix.CreateTranslation(model.GetMeshPosition(i));
+						world = world * Matrix.CreateTranslation(offset);
 					}
 
 					// Bounds are updated even for hidden meshes, because visibility is checked
@@ -83,7 +83,7 @@ class NormalMap
 					Vector3 offset = model.GetMeshPosition(i);
 					if (offset.Length() > 0)
 					{
-						world = world * Matrix.CreateTranslation(model.GetMeshPosition(i));
+						world = world * Matrix.CreateTranslation(offset);
 					}
 
 					model.UpdateBounding(ref world, i);
@@ -127,7 +127,7 @@ class NormalMap
 			Vector3 offset = model.GetMeshPosition(mesh_index);
 			if (offset.Length() > 0)
 			{
-				world = world * Matrix.CreateTranslation(model.GetMeshPosition(mesh_index));
+				world = world * Matrix.CreateTranslation(offset);
 			}
 
 			model.UpdateBounding(ref world, mesh_index);
