@@ -584,7 +584,7 @@ namespace AvatarRailPanic
 		#region Handle Input
 		public void UpdateMovement(GameTime gameTime)
 		{
-			float elapsedTimeMs = (float)gameTime.ElapsedGameTime.Milliseconds;
+			float elapsedTimeMs = gameTime.ElapsedGameTime.Milliseconds;
 
 			// if invulenerable...
 			if (invulnerability.TotalMilliseconds > 0.0)

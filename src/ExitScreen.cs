@@ -123,7 +123,7 @@ namespace AvatarRailPanic
             SpriteFont font_menu = ScreenManager.fontMessageBox;
             // Scale is relative to a 1280-wide viewport: 1920 gives 1.5 and 640 gives 0.5.
             float scale =
-                (float)(ScreenManager.GraphicsDevice.Viewport.Width / 1280.0f);
+                ScreenManager.GraphicsDevice.Viewport.Width / 1280.0f;
 
             Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
 

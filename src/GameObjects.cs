@@ -557,7 +557,7 @@ namespace AvatarRailPanic
                     // type 11, so the last type gets about two thirds of the draws; the loop then
                     // rejects it, which makes the retry path common.
                     currentSequenceType = (SequenceType)rnd.Next(0, 36);
-                    currentSequenceType = (SequenceType)MathHelper.Clamp((float)((int)currentSequenceType), 0f, 11f);
+                    currentSequenceType = (SequenceType)MathHelper.Clamp((int)currentSequenceType, 0f, 11f);
 
                     // Bounds the retries to about thirteen draws; if every type is rejected
                     // (uninitialised, paused, repeating the last type or Cage), Coin is used so a

@@ -1654,7 +1654,7 @@ namespace AvatarRailPanic
             frame_rate_time += gameTime.ElapsedGameTime;
             if (frame_rate_time.TotalSeconds > 1.0)
             {
-                frame_rate = (int)(((float)frame_rate_count + 0.5f) / (float)frame_rate_time.TotalSeconds);
+                frame_rate = (int)((frame_rate_count + 0.5f) / (float)frame_rate_time.TotalSeconds);
                 frame_rate_time = TimeSpan.Zero;
                 frame_rate_count = 0;
             }
@@ -2311,7 +2311,7 @@ namespace AvatarRailPanic
             #region Jump
             // Jumps start only from Run and on the ground. The button pressed is stored because
             // the barrel-jump check must match it to the barrel's colour.
-            if ((int)currentAnimationType == (int)AnimationType.Run)
+            if (currentAnimationType == AnimationType.Run)
             {
                 if (currGamePadState.Buttons.A == ButtonState.Pressed && prevGamePadState.Buttons.A != ButtonState.Pressed)
                 {
@@ -3149,7 +3149,7 @@ namespace AvatarRailPanic
 
                         // Next(0, 6) gives 0..5, clamped to 0..2. Index 2 therefore comes up for
                         // 3, 4 and 5, half of all picks.
-                        loadingBarrelIndex = (int)MathHelper.Clamp(loadingBarrelIndex, 0, 2);
+                        loadingBarrelIndex = MathHelper.Clamp(loadingBarrelIndex, 0, 2);
                     }
 
                     loadingColor = Color.White * TransitionAlpha;

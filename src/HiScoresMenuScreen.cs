@@ -155,7 +155,7 @@ namespace AvatarRailPanic
 			Rectangle viewport_rectangle = new Rectangle(0, 0, viewport.Width, viewport.Height);
 			//
 			float scale = (float)ScreenManager.GraphicsDevice.Viewport.Width /
-				(float)1280;
+				1280;
 
 
 			// Text/Draw

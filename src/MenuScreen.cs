@@ -257,7 +257,7 @@ namespace AvatarRailPanic
                 menuEntry.Draw(this, position, origin, isSelected, menuEntryScaleSelected, gameTime, font);
 
                 // The next entry sits one text height times leadingFactor lower.
-                position.Y += (float)font.MeasureString(menuEntry.Text).Y * leadingFactor;
+                position.Y += font.MeasureString(menuEntry.Text).Y * leadingFactor;
             }
 
             // Draw the menu title
@@ -303,7 +303,7 @@ namespace AvatarRailPanic
 
                 // The configured colour's own alpha is dropped. The title fades only with
                 // TransitionAlpha.
-                Color titleColor = new Color((int)menuTitleColor.R, (int)menuTitleColor.G, (int)menuTitleColor.B) * TransitionAlpha;
+                Color titleColor = new Color(menuTitleColor.R, menuTitleColor.G, menuTitleColor.B) * TransitionAlpha;
                 float titleScale = 1.1f;
 
                 if (transitionEntry)

@@ -100,7 +100,7 @@ namespace AvatarRailPanic
             if (drawMessageInvalidSigned)
             {
                 spriteBatch.Begin();
-                spriteBatch.Draw(texMessageBox, new Vector2((float)tittleSafeArea.Center.X, (float)tittleSafeArea.Center.Y), rectImagen, color, 0, new Vector2(texMessageBox.Width / 2, texMessageBox.Height / 2), scale, SpriteEffects.None, 0.0f);
+                spriteBatch.Draw(texMessageBox, new Vector2(tittleSafeArea.Center.X, tittleSafeArea.Center.Y), rectImagen, color, 0, new Vector2(texMessageBox.Width / 2, texMessageBox.Height / 2), scale, SpriteEffects.None, 0.0f);
 
                 position.X = tittleSafeArea.Center.X;
                 position.Y = 290;

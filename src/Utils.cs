@@ -57,9 +57,9 @@ internal static class Utils
     public static Vector3 RandomPoint(Vector3 point_origin, int min_value, int max_value)
     {
         Vector3 point_add = new Vector3(
-            (float)random.Next(min_value, max_value),
-            (float)random.Next(min_value, max_value),
-            (float)random.Next(min_value, max_value));
+            random.Next(min_value, max_value),
+            random.Next(min_value, max_value),
+            random.Next(min_value, max_value));
 
         return point_origin + point_add;
     }
