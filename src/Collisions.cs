@@ -449,10 +449,9 @@ namespace AvatarRailPanic
 
             // C# equivalent of fabs(det) > float.Epsilon
             // this means it is close to zero
-            const float determinant = -float.Epsilon;
             // A det inside (-Epsilon, Epsilon) means the ray is parallel to the triangle's plane,
             // so there is no single hit point, and dividing by det below would blow up.
-            if (det > determinant && det < float.Epsilon)
+            if (det > -float.Epsilon && det < float.Epsilon)
             {
                 result = null;
                 return;

@@ -125,10 +125,6 @@ namespace AvatarRailPanic
             float scale =
                 ScreenManager.GraphicsDevice.Viewport.Width / 1280.0f;
 
-            Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
-
-            Rectangle titleSafeArea = viewport.TitleSafeArea;
-
             Vector2 position = Vector2.Zero;
 
             float menu_separation = 60;

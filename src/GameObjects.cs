@@ -288,8 +288,6 @@ namespace AvatarRailPanic
         /// </summary>
         public void Update(GameTime gameTime, Vector3 velocity, float player_z_position, bool wagon_empty_space_active)
         {
-            float dt_ms = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
-
             signsActive = SignsActive();
 
             for (int seqcounter = 0; seqcounter < sequence.Length; seqcounter++)
@@ -325,7 +323,7 @@ namespace AvatarRailPanic
                         // Starts the first object of the sequence at the chosen spawn point. If
                         // every slot of the type is in use, nothing spawns and sequenceCounter is
                         // not decremented, so the start is tried again next frame.
-                        int index = ActiveSequenceElement(currentSequenceType, sequencePosition);
+                        ActiveSequenceElement(currentSequenceType, sequencePosition);
                     }
                     else
                     {
@@ -352,7 +350,7 @@ namespace AvatarRailPanic
                             Vector3 position_last_activated = new Vector3(
                                 sequencePosition.X, sequencePosition.Y, position_last_sequenceobject.Z - interspace_z);
 
-                            int index = ActiveSequenceElement(currentSequenceType, position_last_activated);
+                            ActiveSequenceElement(currentSequenceType, position_last_activated);
                         }
                     }
                 }

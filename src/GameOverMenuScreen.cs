@@ -82,8 +82,6 @@ namespace AvatarRailPanic
 
         public override void HandleInput(InputState input, GameTime gameTime)
         {
-            float elapsed = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
-
             // Each press overwrites playerIndex with the pad that pressed it, so the last button
             // checked wins.
             if (input.IsNewButtonPress(Buttons.A,

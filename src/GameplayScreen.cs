@@ -2094,11 +2094,7 @@ namespace AvatarRailPanic
                 // All UI positions are laid out for a 1280-pixel-wide screen and scaled from
                 // there. At 1280 wide the scale is 1.0.
                 float scale = viewport.Width / 1280.0f;
-				float safeAreaX = viewport.Width;
-				float safeAreaY = viewport.Height; 
-				
-                Color ombra = new Color(99, 233, 255, 200);
-                Color c = new Color(225, 210, 40, 250);
+
                 Color colorFont = new Color(225, 255, 255, 255);
 
 				spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
@@ -2190,8 +2186,6 @@ namespace AvatarRailPanic
             // Look up inputs for the active player profile.
             int playerIndex = (int)ScreenManager.playerIndex;
 
-            double elapsed = gameTime.ElapsedGameTime.TotalMilliseconds;
-            
 
             // Pause is blocked during transitions and after game over. A disconnected controller
             // opens the same pause menu.
@@ -2280,9 +2274,6 @@ namespace AvatarRailPanic
 
         private void HandleAvatarInput(GameTime gameTime)
         {
-            double elapsed = gameTime.ElapsedGameTime.TotalMilliseconds;
-
-            
 
             // A swirl can only start while falling (stateAddYJump == 3), with the A button pressed
             // again. Freezing the jump animation at 970 ms at speed 0 holds one pose for the spin.
@@ -2426,8 +2417,6 @@ namespace AvatarRailPanic
                 player.position.Y,
                 MathHelper.Lerp(player.position.Z, player.position_blend.Z, time / 60));
 
-            Vector3 new_dir = player.world.Forward;
-
            
             if (avatarRenderer != null)
             {
@@ -2528,7 +2517,6 @@ namespace AvatarRailPanic
             Color c = new Color(255, 255, 0) * alpha;
             Color c_ombra = Color.Black * alpha;
 
-            SpriteFont f = this.ScreenManager.fontTitle;
             float screenPosX = safeArea.Center.X;
             float screenPosY = safeArea.Center.Y;
 
@@ -3167,8 +3155,6 @@ namespace AvatarRailPanic
                 // Only j = 1 runs, so only the centre loading image is drawn.
                 for (int j = 1; j < 2; j++)
                 {
-                    Color color = new Color(100, 100, 100) * TransitionAlpha;
-
                     switch(j)
                     {
                         case 0:
@@ -3227,10 +3213,7 @@ namespace AvatarRailPanic
                 }
 
 
-                int half_barH = 12;
-                Color barC = new Color(35, 35, 35) * TransitionAlpha;
                 Vector2 barPos = new Vector2(safeArea.Center.X, safeArea.Center.Y + 200);
-                Rectangle barRect = new Rectangle(0, (int)(barPos.Y + 6) - half_barH, viewport.Width, (int)fontMessageBox.MeasureString("j").Y + half_barH);
 
                 
 

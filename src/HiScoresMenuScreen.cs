@@ -145,13 +145,11 @@ namespace AvatarRailPanic
 			// グラフィックデバイス情報を取得する準備
 			// 取得する情報の前置きのようなものをします。
 			//
-			GraphicsDevice graphics_device = ScreenManager.GraphicsDevice;
 			//
 			SpriteBatch sprite_batch = ScreenManager.SpriteBatch;
 			SpriteFont sprite_font = ScreenManager.fontMessageBox;
 			Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
 			//
-			Rectangle safe_area_rectangle = graphics_device.Viewport.TitleSafeArea;
 			Rectangle viewport_rectangle = new Rectangle(0, 0, viewport.Width, viewport.Height);
 			//
 			float scale = (float)ScreenManager.GraphicsDevice.Viewport.Width /

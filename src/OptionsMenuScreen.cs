@@ -227,12 +227,9 @@ namespace AvatarRailPanic
 			// other resolutions.
 			float wscale = ScreenManager.GraphicsDevice.Viewport.Width / 1280.0f;
 
-			SpriteFont titleFont2 = ScreenManager.fontMessageBox;
 			Rectangle? sourceRectangle = null;
 
-			Vector2 zero = Vector2.Zero;
 			Color color = Color.White * TransitionAlpha;
-			Color color2 = Color.Black * TransitionAlpha;
 			spriteBatch2.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 			spriteBatch2.Draw(texMessageBox, new Vector2(titleSafeArea.Center.X, titleSafeArea.Center.Y), sourceRectangle, color, 0f, new Vector2(texMessageBox.Width / 2, texMessageBox.Height / 2), wscale, SpriteEffects.None, 0f);
 

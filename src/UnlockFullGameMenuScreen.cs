@@ -72,8 +72,6 @@ namespace AvatarRailPanic
 
         public override void Draw(GameTime gameTime)
         {
-            TimeSpan timeSpan = gameTime.ElapsedGameTime;
-
             // Darkens the screens beneath to two thirds of the transition alpha.
             ScreenManager.FadeBackBufferToBlack((TransitionAlpha * 2.0f) / 3.0f);
 
