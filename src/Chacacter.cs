@@ -90,7 +90,7 @@ namespace AvatarRailPanic
 		/// <summary>
 		/// Source of the small vertical jitter given to each new shot.
 		/// </summary>
-		private Random v = new Random();
+		private Random rnd = new Random();
 		public ePlayerState State;
 		Vector3 noise =	Vector3.Zero;
 		private Model[] modelType;
@@ -313,7 +313,7 @@ namespace AvatarRailPanic
 						if ((Fire[(int)fireType, n].Active == false) && (Fire[(int)fireType, n].State == 0))
 						{
 							noise.X = 0;
-							noise.Y = v.Next(1, 10);
+							noise.Y = rnd.Next(1, 10);
 							noise.Z = 0;
 							Fire[(int)fireType, n].Velocity = Vector3.Normalize(Vector3.Transform(Vector3.Forward, _rotation_matrix)) * fireVelocity;
 							Fire[(int)fireType, n].Position = _position + Vector3.Normalize(Fire[(int)fireType, n].Velocity) * (fireOffset) + noise;

@@ -17,10 +17,10 @@ namespace AvatarRailPanic
         /// </summary>
         public bool CheckAndResponse(BaseModel c1, BaseModel c2)
         {
-            Model cube1;
-            Model cube2;
-            cube1 = c1.GetModel();
-            cube2 = c2.GetModel();
+            Model model1;
+            Model model2;
+            model1 = c1.GetModel();
+            model2 = c2.GetModel();
 
             BoundingSphere? c1BoundingSphere;
             BoundingSphere? c2BoundingSphere;
@@ -39,11 +39,11 @@ namespace AvatarRailPanic
             for (int i = 0; i < c1.CollisionData.LastobjCollideMeshIndex.Length; i++) { c1.CollisionData.LastobjCollideMeshIndex[i] = -1; }
             for (int i = 0; i < c2.CollisionData.LastobjCollideMeshIndex.Length; i++) { c2.CollisionData.LastobjCollideMeshIndex[i] = -1; }
 
-            for (int i = 0; i < cube1.Meshes.Count; i++)
+            for (int i = 0; i < model1.Meshes.Count; i++)
             {
                 c1BoundingSphere = c1BoundingSphereArr[i];
 
-                for (int j = 0; j < cube2.Meshes.Count; j++)
+                for (int j = 0; j < model2.Meshes.Count; j++)
                 {
                     c2BoundingSphere = c2BoundingSphereArr[j];
                     if (c1BoundingSphere.Value.Intersects(c2BoundingSphere.Value))
@@ -85,10 +85,10 @@ namespace AvatarRailPanic
         /// </summary>
         public bool CheckAndResponseFloorBS_BB(BaseModel c1, BaseModel c2)
         {
-            Model cube1;
-            Model cube2;
-            cube1 = c1.GetModel();
-            cube2 = c2.GetModel();
+            Model model1;
+            Model model2;
+            model1 = c1.GetModel();
+            model2 = c2.GetModel();
 
             BoundingSphere[] c1BoundingSphereArr;
             BoundingBox[] c2BoundingBoxArr;
@@ -106,11 +106,11 @@ namespace AvatarRailPanic
             for (int i = 0; i < c1.CollisionData.LastobjCollideMeshIndex.Length; i++) { c1.CollisionData.LastobjCollideMeshIndex[i] = -1; }
             for (int i = 0; i < c2.CollisionData.LastobjCollideMeshIndex.Length; i++) { c2.CollisionData.LastobjCollideMeshIndex[i] = -1; }
 
-            for (int i = 0; i < cube1.Meshes.Count; i++)
+            for (int i = 0; i < model1.Meshes.Count; i++)
             {
                 c1BoundingSphere = c1BoundingSphereArr[i];
 
-                for (int j = 0; j < cube2.Meshes.Count; j++)
+                for (int j = 0; j < model2.Meshes.Count; j++)
                 {
                     c2BoundingBox = c2BoundingBoxArr[j];
                     if (c1BoundingSphere.Intersects(c2BoundingBox))
@@ -164,10 +164,10 @@ namespace AvatarRailPanic
         /// </summary>
         public bool CheckAndResponseFloor(BaseModel c1, BaseModel c2)
         {
-            Model cube1;
-            Model cube2;
-            cube1 = c1.GetModel();
-            cube2 = c2.GetModel();
+            Model model1;
+            Model model2;
+            model1 = c1.GetModel();
+            model2 = c2.GetModel();
 
             BoundingBox[] c1BoundingBoxArr;
             BoundingBox[] c2BoundingBoxArr;
@@ -185,7 +185,7 @@ namespace AvatarRailPanic
             for (int i = 0; i < c1.CollisionData.LastobjCollideMeshIndex.Length; i++) { c1.CollisionData.LastobjCollideMeshIndex[i] = -1; }
             for (int i = 0; i < c2.CollisionData.LastobjCollideMeshIndex.Length; i++) { c2.CollisionData.LastobjCollideMeshIndex[i] = -1; }
             
-            for (int i = 0; i < cube1.Meshes.Count; i++)
+            for (int i = 0; i < model1.Meshes.Count; i++)
             {
                 c1BoundingBox = c1BoundingBoxArr[i];
                 // Moving both corners by the same vector keeps the box's size. For example, min
@@ -194,7 +194,7 @@ namespace AvatarRailPanic
                 c1BoundingBox.Max = c1BoundingBox.Max + c1.Velocity;
                 c1BoundingBox.Min = c1BoundingBox.Min + c1.Velocity;
                 
-                for (int j = 0; j < cube2.Meshes.Count; j++)
+                for (int j = 0; j < model2.Meshes.Count; j++)
                 {
                     c2BoundingBox = c2BoundingBoxArr[j];
                     if (c1BoundingBox.Intersects(c2BoundingBox))
@@ -228,8 +228,8 @@ namespace AvatarRailPanic
         /// </summary>
         public bool CheckFloor(BoundingSphere c1BoundingSphere, BaseModel c2)
         {
-            Model cube2;
-            cube2 = c2.GetModel();
+            Model model2;
+            model2 = c2.GetModel();
 
             BoundingBox[] c2BoundingBoxArr;
             c2BoundingBoxArr = c2.GetBoundingBox();
@@ -238,7 +238,7 @@ namespace AvatarRailPanic
 
             BoundingBox c2BoundingBox;
             
-            for (int j = 0; j < cube2.Meshes.Count; j++)
+            for (int j = 0; j < model2.Meshes.Count; j++)
             {
                 c2BoundingBox = c2BoundingBoxArr[j];
                 if (c1BoundingSphere.Intersects(c2BoundingBox))
@@ -254,8 +254,8 @@ namespace AvatarRailPanic
         /// </summary>
         public bool CheckFloor(BoundingBox c1BoundingBox, BaseModel c2)
         {
-            Model cube2;
-            cube2 = c2.GetModel();
+            Model model2;
+            model2 = c2.GetModel();
             
             BoundingBox[] c2BoundingBoxArr;
             c2BoundingBoxArr = c2.GetBoundingBox();
@@ -264,7 +264,7 @@ namespace AvatarRailPanic
 
             BoundingBox c2BoundingBox;
             
-            for (int j = 0; j < cube2.Meshes.Count; j++)
+            for (int j = 0; j < model2.Meshes.Count; j++)
             {
                 c2BoundingBox = c2BoundingBoxArr[j];
                 if (c1BoundingBox.Intersects(c2BoundingBox))
@@ -282,10 +282,10 @@ namespace AvatarRailPanic
         /// </summary>
         public bool CheckFloor(BaseModel c1, BaseModel c2)
         {
-            Model cube1;
-            Model cube2;
-            cube1 = c1.GetModel();
-            cube2 = c2.GetModel();
+            Model model1;
+            Model model2;
+            model1 = c1.GetModel();
+            model2 = c2.GetModel();
 
             BoundingBox[] c1BoundingBoxArr;
             BoundingBox[] c2BoundingBoxArr;
@@ -299,13 +299,13 @@ namespace AvatarRailPanic
             BoundingBox c1BoundingBox;
             BoundingBox c2BoundingBox;
 
-            for (int i = 0; i < cube1.Meshes.Count; i++)
+            for (int i = 0; i < model1.Meshes.Count; i++)
             {
                 c1BoundingBox = c1BoundingBoxArr[i];
                 c1BoundingBox.Max = c1BoundingBox.Max + c1.Velocity;
                 c1BoundingBox.Min = c1BoundingBox.Min + c1.Velocity;
 
-                for (int j = 0; j < cube2.Meshes.Count; j++)
+                for (int j = 0; j < model2.Meshes.Count; j++)
                 {
                     c2BoundingBox = c2BoundingBoxArr[j];
                     if (c1BoundingBox.Intersects(c2BoundingBox))
@@ -343,10 +343,10 @@ namespace AvatarRailPanic
             
             bool bNowCheckOneLoop = false;
 
-            Model cube1;
-            Model cube2;
-            cube1 = c1.GetModel();
-            cube2 = c2.GetModel();
+            Model model1;
+            Model model2;
+            model1 = c1.GetModel();
+            model2 = c2.GetModel();
 
             BoundingSphere[] c1BoundingSphereArr;
             BoundingSphere[] c2BoundingSphereArr;
@@ -368,13 +368,13 @@ namespace AvatarRailPanic
             for (int i = 0; i < c1.CollisionData.MeshCollide.Length; i++) { c1.CollisionData.MeshCollide[i] = false; }
             for (int i = 0; i < c2.CollisionData.MeshCollide.Length; i++) { c2.CollisionData.MeshCollide[i] = false; }
             
-            for (int i = 0; i < cube1.Meshes.Count; i++)
+            for (int i = 0; i < model1.Meshes.Count; i++)
             {
                 if (c1.GetMeshActive(i))
                 {
                     c1BoundingSphere = c1BoundingSphereArr[i];
 
-                    for (int j = 0; j < cube2.Meshes.Count; j++)
+                    for (int j = 0; j < model2.Meshes.Count; j++)
                     {
                         if (c2.GetMeshActive(j))
                         {

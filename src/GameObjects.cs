@@ -1097,7 +1097,7 @@ namespace AvatarRailPanic
         {
             sequence[(int)st].drawButtonHelp[index] = draw;
         }
-        private int GetIndexElementSmallZ(SequenceType st2)
+        private int GetIndexElementSmallZ(SequenceType st)
         {
             // Tracks the smallest z of any moving object but always returns -1.
             float l_zsmall = int.MaxValue;

@@ -1498,10 +1498,10 @@ namespace AvatarRailPanic
                     break;
 
                 default:
-                    int index2 = (int)currentAnimationType;
-                    customAnimations[index2].Update(gameTime.ElapsedGameTime, false);
-                    currentBoneTransforms = customAnimations[index2].BoneTransforms;
-                    if (customAnimations[index2].CurrentPosition == customAnimations[index2].Length)
+                    int customIndex = (int)currentAnimationType;
+                    customAnimations[customIndex].Update(gameTime.ElapsedGameTime, false);
+                    currentBoneTransforms = customAnimations[customIndex].BoneTransforms;
+                    if (customAnimations[customIndex].CurrentPosition == customAnimations[customIndex].Length)
                     {
                         playerControlAvatar = true;
                     }
@@ -1509,14 +1509,14 @@ namespace AvatarRailPanic
                     // A random threshold is drawn again each frame (40–59 ms for the left step,
                     // 400–419 ms for the right). The flags make each footstep sound at most once
                     // per run cycle, and they are cleared when Run restarts.
-                    if (customAnimations[index2].CurrentPosition.TotalMilliseconds >= rnd.Next(40, 60) &&
+                    if (customAnimations[customIndex].CurrentPosition.TotalMilliseconds >= rnd.Next(40, 60) &&
                         player.playSoundStepLeft == false)
                     {
                         player.playSoundStepLeft = true;
                         audio.soundBank.PlayCue("Footstep");                        
                     }
 
-                    if (customAnimations[index2].CurrentPosition.TotalMilliseconds >= rnd.Next(400, 420) &&
+                    if (customAnimations[customIndex].CurrentPosition.TotalMilliseconds >= rnd.Next(400, 420) &&
                         player.playSoundStepRight == false)
                     {
                         player.playSoundStepRight = true;

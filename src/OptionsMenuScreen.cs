@@ -153,14 +153,14 @@ namespace AvatarRailPanic
 						ScreenManager.userOptionsVolMusic = MathHelper.Clamp(ScreenManager.userOptionsVolMusic, 0f, 1f);
 						// The new level is pushed to the XACT category at once so the player hears
 						// the change live.
-						AudioCategory audioCategory = ScreenManager.AudioObjects.audioEngine.GetCategory("Music");
-						audioCategory.SetVolume(ScreenManager.userOptionsVolMusic);
+						AudioCategory musicCategory = ScreenManager.AudioObjects.audioEngine.GetCategory("Music");
+						musicCategory.SetVolume(ScreenManager.userOptionsVolMusic);
 						break;
 					case 1:
 						ScreenManager.userOptionsVolSoundFx -= stepVolume;
 						ScreenManager.userOptionsVolSoundFx = MathHelper.Clamp(ScreenManager.userOptionsVolSoundFx, 0f, 1f);
-						AudioCategory audioCategory2 = ScreenManager.AudioObjects.audioEngine.GetCategory("Default");
-						audioCategory2.SetVolume(ScreenManager.userOptionsVolSoundFx);
+						AudioCategory soundFxCategory = ScreenManager.AudioObjects.audioEngine.GetCategory("Default");
+						soundFxCategory.SetVolume(ScreenManager.userOptionsVolSoundFx);
 						// A sample effect is played at the new level so the player can judge it.
 						ScreenManager.AudioObjects.soundBank.PlayCue("Get_Coin");
 						break;
@@ -175,8 +175,8 @@ namespace AvatarRailPanic
 					case 0:
 						ScreenManager.userOptionsVolMusic += stepVolume;
 						ScreenManager.userOptionsVolMusic = MathHelper.Clamp(ScreenManager.userOptionsVolMusic, 0f, 1f);
-						AudioCategory audioCategory = ScreenManager.AudioObjects.audioEngine.GetCategory("Music");
-						audioCategory.SetVolume(ScreenManager.userOptionsVolMusic);
+						AudioCategory musicCategory = ScreenManager.AudioObjects.audioEngine.GetCategory("Music");
+						musicCategory.SetVolume(ScreenManager.userOptionsVolMusic);
 						break;
 					case 1:
 						ScreenManager.userOptionsVolSoundFx += stepVolume;
@@ -221,7 +221,7 @@ namespace AvatarRailPanic
 			// Dims what is behind the popup to two thirds of the transition alpha.
 			ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2.0f / 3.0f);
 
-			SpriteBatch spriteBatch2 = ScreenManager.SpriteBatch;
+			SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 			Rectangle titleSafeArea = ScreenManager.GraphicsDevice.Viewport.TitleSafeArea;
 			// Scale factor against a 1280-pixel-wide layout, so the box keeps its proportion at
 			// other resolutions.
@@ -230,12 +230,12 @@ namespace AvatarRailPanic
 			Rectangle? sourceRectangle = null;
 
 			Color color = Color.White * TransitionAlpha;
-			spriteBatch2.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
-			spriteBatch2.Draw(texMessageBox, new Vector2(titleSafeArea.Center.X, titleSafeArea.Center.Y), sourceRectangle, color, 0f, new Vector2(texMessageBox.Width / 2, texMessageBox.Height / 2), wscale, SpriteEffects.None, 0f);
+			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+			spriteBatch.Draw(texMessageBox, new Vector2(titleSafeArea.Center.X, titleSafeArea.Center.Y), sourceRectangle, color, 0f, new Vector2(texMessageBox.Width / 2, texMessageBox.Height / 2), wscale, SpriteEffects.None, 0f);
 
 			DrawBar(750, 310, ScreenManager.userOptionsVolMusic);
 			DrawBar(750, 360, ScreenManager.userOptionsVolSoundFx);
-			spriteBatch2.End();
+			spriteBatch.End();
 
 			// Draw the menu entries to the screen
 			base.Draw(gameTime);
