@@ -191,7 +191,7 @@ namespace AvatarRailPanic
 				base.Dispose();
 
 				// Loops over the three fire types, matching the first dimension of the pool.
-				for (int NumTipo = 0; NumTipo < 3; NumTipo++)
+				for (int NumTipo = 0; NumTipo < FireMaxType; NumTipo++)
 				{
 					for (int NumOggetto = 0; NumOggetto < FireMaxShots; NumOggetto++)
 					{
@@ -226,7 +226,7 @@ namespace AvatarRailPanic
 							BoundingSphereRenderer boundingSphereRenderer, BoundingBoxRenderer boundingBoxRenderer)
 		{
 			FireMaxShots = max_shots;
-			Fire = new BaseModel[3, FireMaxShots];
+			Fire = new BaseModel[FireMaxType, FireMaxShots];
 
 			for (int n = 0; n < FireMaxShots; n++)
 			{

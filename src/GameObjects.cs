@@ -190,7 +190,7 @@ namespace AvatarRailPanic
 
             // Twelve entries, one for each SequenceType value; the casts from SequenceType assume
             // the values run from 0 to 11.
-            sequence = new Sequence[12];
+            sequence = new Sequence[(int)SequenceType.max];
             for (int i = 0; i < sequence.Length; i++)
             {
                 sequence[i].model = new BaseModel[24];

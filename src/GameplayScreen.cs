@@ -769,7 +769,7 @@ namespace AvatarRailPanic
             gameObjects.SetRandomPlacement(SequenceType.Signal_Right, false, false);
 
             gameObjects.InitType(SequenceType.Cage, "gabbia");
-            gameObjects.SetInterSpace(SequenceType.Cage, 00);
+            gameObjects.SetInterSpace(SequenceType.Cage, 0);
             gameObjects.SetMinMaxSequence(SequenceType.Cage, 1, 1);
             gameObjects.SetRotationSpeed(SequenceType.Cage, 0.003f, 0, 0);
             gameObjects.SetRandomPlacement(SequenceType.Cage, false, false);
@@ -1130,11 +1130,11 @@ namespace AvatarRailPanic
                                 ScreenManager.hiScores[HiScoresSaveLoad.MaxHiScore - 1].gamerTag =
                                     Gamer.SignedInGamers[this.ScreenManager.playerIndex].Gamertag;
 
-                                // The counter starts at 9 and drops by one per swap. Because only
+                                // The counter starts at the last slot and drops by one per swap. Because only
                                 // the new entry is out of order, each swap moves it up one slot,
                                 // and the final value is handed to the save screen as its
                                 // position.
-                                int counter = 9;
+                                int counter = HiScoresSaveLoad.MaxHiScore - 1;
                                 bool loop;
                                 // This is a bubble sort. It repeats full passes until a pass makes
                                 // no swap. A score equal to its neighbour is not swapped, so an
@@ -1223,12 +1223,11 @@ namespace AvatarRailPanic
                         player.position.Y -= time * player.addYJump, player.position.Z + time * train.Speed);
 
                     // -90 is the depth at which the fall counts as finished. The player is then
-                    // moved back to the default start point (the same values as Player.defaultY
-                    // and defaultZ) and hidden.
+                    // moved back to the default start point and hidden.
                     if (player.position.Y < -90)
                     {
                         player.timerFallDown = TimeSpan.FromMilliseconds(500);
-                        player.position = new Vector3(player.position.X, 10, -4050);
+                        player.position = new Vector3(player.position.X, Player.defaultY, Player.defaultZ);
                         player.visible = false;
                         player.stateFallDown++;
                     }
@@ -1308,11 +1307,11 @@ namespace AvatarRailPanic
                         player.position.Z);
                     
                     {
-                        // Y = 10 is the roof height the player runs at. Landing clamps to it
+                        // Player.defaultY is the roof height the player runs at. Landing clamps to it
                         // exactly, so the Run check below does not see an offset.
-                        if (player.position.Y <= 10)
+                        if (player.position.Y <= Player.defaultY)
                         {
-                            player.position = new Vector3(player.position.X, 10, player.position.Z);
+                            player.position = new Vector3(player.position.X, Player.defaultY, player.position.Z);
                             player.stateAddYJump++;
                         }
                     }
@@ -1350,9 +1349,9 @@ namespace AvatarRailPanic
             // A running player who is neither jumping nor falling is snapped back to roof height.
             // This catches any Y left over from the game-over lerp or a cut-short jump.
             if (currentAnimationType == AnimationType.Run &&
-            player.stateAddYJump == 0 && player.stateFallDown == 0 && player.position.Y != 10)
+            player.stateAddYJump == 0 && player.stateFallDown == 0 && player.position.Y != Player.defaultY)
             {
-                player.position = new Vector3(player.position.X, 10, player.position.Z);
+                player.position = new Vector3(player.position.X, Player.defaultY, player.position.Z);
             }
 
             // While the coins-only bonus runs, fire particles are spawned around the player every
@@ -1450,9 +1449,9 @@ namespace AvatarRailPanic
                 case AnimationType.Idle2:
                 case AnimationType.Idle3:
                 case AnimationType.Idle4:
-                    // Idle1..Idle4 have enum values 3..6, so subtracting 3 maps them onto
+                    // Idle1..Idle4 are consecutive, so subtracting Idle1 maps them onto
                     // AvatarAnimationIdle[0..3].
-                    int i = (int)currentAnimationType - 3;
+                    int i = (int)currentAnimationType - (int)AnimationType.Idle1;
                     AvatarAnimationIdle[i].Update(gameTime.ElapsedGameTime, false);
                     currentBoneTransforms = AvatarAnimationIdle[i].BoneTransforms;
 
@@ -2021,7 +2020,7 @@ namespace AvatarRailPanic
                             // case it died mid-jump or mid-fall.
                             player.position = Vector3.Lerp(player.position,
                                 new Vector3(player.position.X,
-                                    10,
+                                    Player.defaultY,
                                     player.position.Z),
                                 time / 100);
                         }
@@ -2122,7 +2121,7 @@ namespace AvatarRailPanic
 
                 // The bar is 208 pixels wide at full energy, e.g. 50 energy gives 50 * 208 / 100 =
                 // 104. It is not multiplied by scale.
-                Rectangle UIInfoRectHealth = new Rectangle((int)UIborders.X + (int)UIInfoBackColorOffset.X, (int)UIborders.Y + (int)UIInfoBackColorOffset.Y, energy * 208 / 100, 16);
+                Rectangle UIInfoRectHealth = new Rectangle((int)UIborders.X + (int)UIInfoBackColorOffset.X, (int)UIborders.Y + (int)UIInfoBackColorOffset.Y, energy * 208 / Player.maxEnergy, 16);
                 
 				spriteBatch.Draw(texUIPlayerEnergy, new Vector2(UIborders.X, UIborders.Y), null, Color.White, 0,
                                                     new Vector2(0, 0), scale, SpriteEffects.None, 0);
@@ -2229,7 +2228,7 @@ namespace AvatarRailPanic
             // rnd.Next(3, 6) gives 3..5, so only Idle1..Idle3 are picked.
             currentAnimationType = (AnimationType)rnd.Next(3, 6);
 
-            int i = (int)currentAnimationType - 3;
+            int i = (int)currentAnimationType - (int)AnimationType.Idle1;
 
             AvatarAnimationIdle[i].CurrentPosition = TimeSpan.Zero;
 
@@ -2730,9 +2729,9 @@ namespace AvatarRailPanic
                     player.energy += 6;
 
                     // Food adds 6 energy, capped at maxEnergy (100).
-                    if (player.energy >= 100)
+                    if (player.energy >= Player.maxEnergy)
                     {
-                        player.energy = 100;
+                        player.energy = Player.maxEnergy;
                     }
                     audio.soundBank.PlayCue("Gulp");
                     break;
@@ -2747,7 +2746,7 @@ namespace AvatarRailPanic
                     audio.soundBank.PlayCue("Get_Coin");
 
                     player.coinsGet++;
-                    player.score += 10;
+                    player.score += scoreCoin;
 
                     break;
 
@@ -2829,7 +2828,7 @@ namespace AvatarRailPanic
                         model.timer = TimeSpan.FromMilliseconds(300);
 
 
-                        player.score += 150;
+                        player.score += scoreBoxCrash;
 
                         msg = new Message(this.ScreenManager.GraphicsDevice, 
                             "150",
@@ -2865,7 +2864,7 @@ namespace AvatarRailPanic
                     model.timer = TimeSpan.FromMilliseconds(300);
 
 
-                    player.score += 30;
+                    player.score += scoreCoinsBag;
                     // A coin bag starts the coins-only bonus unless one is already running.
                     if (stateGetCoinsOnly == 0)
                     {
@@ -2914,7 +2913,7 @@ namespace AvatarRailPanic
                                 // chained jump already counts at the raised multiplier.
                                 SetUpBarrelMultiplier();
 
-                                player.score += 400 * scoreBarrelMultiplier;
+                                player.score += scoreBarrelJump * scoreBarrelMultiplier;
 
                                 msg = new Message(this.ScreenManager.GraphicsDevice,
                                     "400",
@@ -2942,7 +2941,7 @@ namespace AvatarRailPanic
                             {
                                 SetUpBarrelMultiplier();
 
-                                player.score += 400 * scoreBarrelMultiplier;
+                                player.score += scoreBarrelJump * scoreBarrelMultiplier;
 
                                 msg = new Message(this.ScreenManager.GraphicsDevice,
                                     "400",
@@ -2969,7 +2968,7 @@ namespace AvatarRailPanic
                             {
                                 SetUpBarrelMultiplier();
 
-                                player.score += 400 * scoreBarrelMultiplier;
+                                player.score += scoreBarrelJump * scoreBarrelMultiplier;
 
                                 msg = new Message(this.ScreenManager.GraphicsDevice,
                                     "400",
@@ -2996,7 +2995,7 @@ namespace AvatarRailPanic
                             {
                                 SetUpBarrelMultiplier();
 
-                                player.score += 400 * scoreBarrelMultiplier;
+                                player.score += scoreBarrelJump * scoreBarrelMultiplier;
 
                                 msg = new Message(this.ScreenManager.GraphicsDevice,
                                     "400",
@@ -3044,7 +3043,7 @@ namespace AvatarRailPanic
 
         /// <summary>
         /// Each barrel jump within 1 s of the previous one raises the multiplier by one, up to
-        /// scoreCoin (10). The timer is reset to 1 s on every jump.
+        /// 10. The timer is reset to 1 s on every jump.
         /// </summary>
         private void SetUpBarrelMultiplier()
         {
@@ -3054,7 +3053,7 @@ namespace AvatarRailPanic
                 {
                     // Any older "X n" messages are removed first, so only the newest multiplier
                     // banner stays on screen.
-                    for (int j = 2; j <= scoreCoin; j++)
+                    for (int j = 2; j <= 10; j++)
                     {
                         int counter = -1;
                         for (int i = 0; i < listMessage.Count; i++)
@@ -3075,9 +3074,9 @@ namespace AvatarRailPanic
 
                 scoreBarrelMultiplier++;
 
-                if (scoreBarrelMultiplier > scoreCoin)
+                if (scoreBarrelMultiplier > 10)
                 {
-                    scoreBarrelMultiplier = scoreCoin;
+                    scoreBarrelMultiplier = 10;
                 }
 
                 msg = new Message(this.ScreenManager.GraphicsDevice,
@@ -3417,7 +3416,7 @@ namespace AvatarRailPanic
                     gameObjects.SetPause(SequenceType.Signal_Left, 0);
 
                     gameObjects.SetActive(SequenceType.Signal_Right, true);
-                    gameObjects.SetInterSpace(SequenceType.Signal_Right, defaultCameraDistance);
+                    gameObjects.SetInterSpace(SequenceType.Signal_Right, 400);
                     gameObjects.SetMinMaxSequence(SequenceType.Signal_Right, 5, 8);
                     gameObjects.SetPause(SequenceType.Signal_Right, 0);
 
@@ -3478,7 +3477,7 @@ namespace AvatarRailPanic
                     gameObjects.SetPause(SequenceType.Signal_Left, 0);
 
                     gameObjects.SetActive(SequenceType.Signal_Right, true);
-                    gameObjects.SetInterSpace(SequenceType.Signal_Right, defaultCameraDistance);
+                    gameObjects.SetInterSpace(SequenceType.Signal_Right, 400);
                     gameObjects.SetMinMaxSequence(SequenceType.Signal_Right, 4, 5);
                     gameObjects.SetPause(SequenceType.Signal_Right, 0);
 
@@ -3558,7 +3557,7 @@ namespace AvatarRailPanic
                     gameObjects.SetPause(SequenceType.Signal_Left, 0);
 
                     gameObjects.SetActive(SequenceType.Signal_Right, true);
-                    gameObjects.SetInterSpace(SequenceType.Signal_Right, defaultCameraDistance);
+                    gameObjects.SetInterSpace(SequenceType.Signal_Right, 400);
                     gameObjects.SetMinMaxSequence(SequenceType.Signal_Right, 4, 5);
                     gameObjects.SetPause(SequenceType.Signal_Right, 0);
                     gameObjects.SetPauseBetweenSequence(400);
@@ -3689,7 +3688,7 @@ namespace AvatarRailPanic
                     gameObjects.SetPause(SequenceType.Signal_Left, 0);
 
                     gameObjects.SetActive(SequenceType.Signal_Right, true);
-                    gameObjects.SetInterSpace(SequenceType.Signal_Right, defaultCameraDistance);
+                    gameObjects.SetInterSpace(SequenceType.Signal_Right, 400);
                     gameObjects.SetMinMaxSequence(SequenceType.Signal_Right, 5, 8);
                     gameObjects.SetPause(SequenceType.Signal_Right, 0);
                     break;
