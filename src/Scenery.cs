@@ -276,7 +276,7 @@ namespace AvatarRailPanic
 
             // Find whitch is the Unit with the smallest Z value.
 
-            float distanceUnit = 2147483647;
+            float distanceUnit = int.MaxValue;
             // Smallest Z is the farthest from the player, because units move toward +Z. This needs
             // at least one active unit; otherwise the index stays -1 and the array access throws.
             int indexSmallerUnit = -1;
