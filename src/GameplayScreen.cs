@@ -1130,10 +1130,10 @@ namespace AvatarRailPanic
                                 ScreenManager.hiScores[HiScoresSaveLoad.MaxHiScore - 1].gamerTag =
                                     Gamer.SignedInGamers[this.ScreenManager.playerIndex].Gamertag;
 
-                                // The counter starts at the last slot and drops by one per swap. Because only
-                                // the new entry is out of order, each swap moves it up one slot,
-                                // and the final value is handed to the save screen as its
-                                // position.
+                                // The counter starts at the last slot and drops by one per swap.
+                                // Because only the new entry is out of order, each swap moves it
+                                // up one slot, and the final value is handed to the save screen as
+                                // its position.
                                 int counter = HiScoresSaveLoad.MaxHiScore - 1;
                                 bool loop;
                                 // This is a bubble sort. It repeats full passes until a pass makes
@@ -1307,8 +1307,8 @@ namespace AvatarRailPanic
                         player.position.Z);
                     
                     {
-                        // Player.defaultY is the roof height the player runs at. Landing clamps to it
-                        // exactly, so the Run check below does not see an offset.
+                        // Player.defaultY is the roof height the player runs at. Landing clamps
+                        // to it exactly, so the Run check below does not see an offset.
                         if (player.position.Y <= Player.defaultY)
                         {
                             player.position = new Vector3(player.position.X, Player.defaultY, player.position.Z);
